@@ -13,10 +13,8 @@ using System.Windows.Threading;
 namespace IcePadSetup
 {
   // One setup step with its state and note.
-  internal enum StepState { Pending, Active, Done, Error }
-
   /// <summary>
-  /// State starts as Pending, the enum default. Note stays null until it is assigned.
+  /// State starts as Waiting, the enum default. Note stays null until it is assigned.
   /// </summary>
   internal sealed class Step
   {
