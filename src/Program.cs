@@ -35,6 +35,8 @@ namespace IcePadSetup
 					return Shots.Render(o);
 
 				win = new SetupWindow(o);
+				// Ends Run once the window has closed, whether by Finish, Close, Cancel or Crashed.
+				win.Closed += delegate { app.Shutdown(); };
 
 				// Last resort only. Keeping the page up is better than throwing the user
 				// back to the classic wizard for a binding that failed in one place.
