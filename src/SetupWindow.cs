@@ -1340,7 +1340,7 @@ namespace IcePadSetup
                     {
                         string file = p.MainModule.FileName;
                         // With no install folder, any running IcePad counts.
-                        if (String.IsNullOrEmpty(o.InstDir) || file.StartsWith(o.InstDir, StringComparison.OrdinalIgnoreCase)) return true;
+                        if (String.IsNullOrEmpty(o.InstDir) || file.StartsWith(o.InstDir.TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase)) return true;
                     }
                     catch
                     {
