@@ -1,9 +1,9 @@
 namespace IcePadSetup
 {
+    enum Kind { Install, Uninstall }
     /// <summary>
     /// Each step moves through these states in this order, ending in Done or Failed.
     /// </summary>
-    enum Kind { Install, Uninstall }
     enum StepState { Waiting, Working, Done, Failed }
 
     static class Icons
