@@ -151,9 +151,9 @@ namespace IcePadSetup
                 }
             };
 
-            closeButton = ChromeButton("M6 6l12 12M18 6L6 18", Localization.Get("close"));
+            closeButton = ChromeButton(Icons.Close, Localization.Get("close"));
             closeButton.Click += delegate { CloseRequested(); };
-            minimizeButton = ChromeButton("M5 12h14", Localization.Get("minimize"));
+            minimizeButton = ChromeButton(Icons.Minimize, Localization.Get("minimize"));
             minimizeButton.Click += delegate { WindowState = WindowState.Minimized; };
 
             // The first child docked right takes the far right, so close sits at the edge with
@@ -501,14 +501,14 @@ namespace IcePadSetup
                 badge.Background = Theme.White(0.06);
                 badge.BorderBrush = Theme.White(0.12);
                 badge.BorderThickness = new Thickness(1);
-                badge.Child = Theme.Icon("M5 12.5l4.5 4.5L19 7.5", 22, Theme.Text2, 2f);
+                badge.Child = Theme.Icon(Icons.Check, 22, Theme.Text2, 2f);
             }
             else
             {
                 LinearGradientBrush g = new LinearGradientBrush(Color.FromRgb(134, 217, 241), Color.FromRgb(165, 180, 252), new Point(0, 0), new Point(1, 1));
                 badge.Background = g;
                 badge.Effect = new DropShadowEffect { Color = Color.FromRgb(134, 217, 241), BlurRadius = 24, ShadowDepth = 8, Direction = 270, Opacity = 0.45 };
-                badge.Child = Theme.Icon("M5 12.5l4.5 4.5L19 7.5", 22, Theme.Navy, 2f);
+                badge.Child = Theme.Icon(Icons.Check, 22, Theme.Navy, 2f);
             }
             return badge;
         }
@@ -569,9 +569,9 @@ namespace IcePadSetup
             Gap(p, 14);
             content.Children.Add(p);
             content.Children.Add(Chips(
-                "M4 4h7v7H4zM13 4h7v7h-7zM4 13h7v7H4zM13 13h7v7h-7z", Localization.Get("chipApp"),
-                "M2 9a15 15 0 0 1 20 0M5.5 12.5a10 10 0 0 1 13 0M9 16a5 5 0 0 1 6 0M12 19.5h.01", Localization.Get("chipNetwork"),
-                "M12 3a3 3 0 0 1 3 3v5a3 3 0 0 1-6 0V6a3 3 0 0 1 3-3zM6 11a6 6 0 0 0 12 0M12 17v4", Localization.Get("chipMic")));
+                Icons.Grid, Localization.Get("chipApp"),
+                Icons.Wifi, Localization.Get("chipNetwork"),
+                Icons.Mic, Localization.Get("chipMic")));
             Button cancel = Theme.Button(Localization.Get("cancel"), "sec");
             cancel.IsCancel = true;
             cancel.Click += delegate { Close(); };
@@ -595,9 +595,9 @@ namespace IcePadSetup
             Gap(p, 14);
             content.Children.Add(p);
             content.Children.Add(Chips(
-                "M4 4h7v7H4zM13 4h7v7h-7zM4 13h7v7H4zM13 13h7v7h-7z", Localization.Get("chipTheApp"),
-                "M12 3a3 3 0 0 1 3 3v5a3 3 0 0 1-6 0V6a3 3 0 0 1 3-3zM6 11a6 6 0 0 0 12 0M12 17v4", Localization.Get("chipSounds"),
-                "M2 9a15 15 0 0 1 20 0M5.5 12.5a10 10 0 0 1 13 0M9 16a5 5 0 0 1 6 0M12 19.5h.01", Localization.Get("chipPermission")));
+                Icons.Grid, Localization.Get("chipTheApp"),
+                Icons.Mic, Localization.Get("chipSounds"),
+                Icons.Wifi, Localization.Get("chipPermission")));
             Button cancel = Theme.Button(Localization.Get("cancel"), "sec");
             cancel.IsCancel = true;
             cancel.Click += delegate { Close(); };
@@ -622,20 +622,20 @@ namespace IcePadSetup
             if (install)
             {
                 steps = new Step[]{
-                    new Step(Localization.Get("stepExtract"), "M21 8l-9-5-9 5v8l9 5 9-5zM3 8l9 5 9-5M12 13v8"),
-                    new Step(Localization.Get("stepNetwork"), "M2 9a15 15 0 0 1 20 0M5.5 12.5a10 10 0 0 1 13 0M9 16a5 5 0 0 1 6 0M12 19.5h.01"),
-                    new Step(Localization.Get("stepMic"), "M12 3a3 3 0 0 1 3 3v5a3 3 0 0 1-6 0V6a3 3 0 0 1 3-3zM6 11a6 6 0 0 0 12 0M12 17v4"),
-                    new Step(Localization.Get("stepInstalled"), "M12 3v4M12 17v4M3 12h4M17 12h4M6 6l2.5 2.5M15.5 15.5L18 18M6 18l2.5-2.5M15.5 8.5L18 6")};
+                    new Step(Localization.Get("stepExtract"), Icons.Box),
+                    new Step(Localization.Get("stepNetwork"), Icons.Wifi),
+                    new Step(Localization.Get("stepMic"), Icons.Mic),
+                    new Step(Localization.Get("stepInstalled"), Icons.Spark)};
             }
             else
             {
                 steps = new Step[]{
-                    new Step(Localization.Get("unStepMic"), "M12 3a3 3 0 0 1 3 3v5a3 3 0 0 1-6 0V6a3 3 0 0 1 3-3zM6 11a6 6 0 0 0 12 0M12 17v4"),
-                    new Step(Localization.Get("unStepNetwork"), "M2 9a15 15 0 0 1 20 0M5.5 12.5a10 10 0 0 1 13 0M9 16a5 5 0 0 1 6 0M12 19.5h.01"),
+                    new Step(Localization.Get("unStepMic"), Icons.Mic),
+                    new Step(Localization.Get("unStepNetwork"), Icons.Wifi),
                     deleteData
-                        ? new Step(Localization.Get("unStepData"), "M4 7h16M9 7V4h6v3M6 7l1 13h10l1-13")
-                        : new Step(Localization.Get("unStepCleanup"), "M4 7h16M9 7V4h6v3M6 7l1 13h10l1-13"),
-                    new Step(Localization.Get("unStepFiles"), "M3 7a2 2 0 0 1 2-2h4l2 2h8a2 2 0 0 1 2 2v8a2 2 0 0 1-2 2H5a2 2 0 0 1-2-2z")};
+                        ? new Step(Localization.Get("unStepData"), Icons.Trash)
+                        : new Step(Localization.Get("unStepCleanup"), Icons.Trash),
+                    new Step(Localization.Get("unStepFiles"), Icons.Folder)};
             }
             // Step 0 is Working before the page is built, so the step list and bar label show step
             // 1 of 4.
@@ -777,7 +777,7 @@ namespace IcePadSetup
                 case StepState.Done:
                     ring.Fill = Theme.Ice;
                     color = Theme.Navy;
-                    icon = "M5 12.5l4.5 4.5L19 7.5";
+                    icon = Icons.Check;
                     labelColor = Theme.Text2;
                     break;
                 case StepState.Failed:
@@ -785,7 +785,7 @@ namespace IcePadSetup
                     ring.Stroke = Theme.Rgba(255, 185, 197, 0.35);
                     ring.StrokeThickness = 1;
                     color = Theme.Error;
-                    icon = "M7 7l10 10M17 7L7 17";
+                    icon = Icons.Cross;
                     labelColor = Theme.Error;
                     break;
             }
@@ -1231,7 +1231,7 @@ namespace IcePadSetup
             {
                 // Here yesText is Cancel and noText is Close app. Escape picks Cancel and does
                 // nothing; Enter, on the default button, closes the app and tries again.
-                Ask("M12 3a9 9 0 1 0 0 18a9 9 0 1 0 0-18M12 11v5M12 8h.01",
+                Ask(Icons.Info,
                     Localization.Get("appOpenTitle"),
                     Localization.Get(o.Kind == Kind.Install ? "appOpenInstall" : "appOpenUninstall"),
                     Localization.Get("closeApp"), Localization.Get("cancel"),
@@ -1242,7 +1242,7 @@ namespace IcePadSetup
             {
                 // Escape and Enter both answer No here, so keeping the data is the default. Either
                 // answer goes straight on to Run.
-                Ask("M12 3a9 9 0 1 0 0 18a9 9 0 1 0 0-18M9.5 9.5a2.5 2.5 0 0 1 4.9.6c0 1.7-2.4 2-2.4 3.6M12 17h.01",
+                Ask(Icons.Question,
                     Localization.Get("askDataTitle"), Localization.Get("askDataText"),
                     Localization.Get("no"), Localization.Get("yes"),
                     false, delegate { deleteData = true; Run(); }, delegate { deleteData = false; Run(); });
