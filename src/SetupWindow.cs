@@ -863,7 +863,7 @@ namespace IcePadSetup
             ((TranslateTransform)barRunner.RenderTransform).BeginAnimation(TranslateTransform.XProperty, null);
             barRunner.Visibility = Visibility.Hidden;
             barFill.Visibility = Visibility.Visible;
-            double target = ((double)(W - 80)) * percent / 100d;
+            double target = (W - 80) * percent / 100d;
             // Start from the current width, or from zero when there is none.
             double from = barPercent < 0 || double.IsNaN(barFill.Width) ? 0 : barFill.Width;
             // barPercent -1 means no percentage is shown. It is updated here so the next call
