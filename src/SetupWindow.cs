@@ -954,9 +954,9 @@ namespace IcePadSetup
             BuildProgressPage("installedTitle", "installedText");
             if (warnings.Count > 0)
             {
-                Border cam = Notice(String.Join(Environment.NewLine, warnings.ToArray()));
-                Gap(cam, 12);
-                Extra().Children.Add(cam);
+                Border notice = Notice(String.Join(Environment.NewLine, warnings.ToArray()));
+                Gap(notice, 12);
+                Extra().Children.Add(notice);
                 // With warnings, the notice replaces the bar.
                 SetBarHidden();
             }
