@@ -1,15 +1,3 @@
-using System.Runtime;
-using System.Security.Cryptography;
-using System.Security.Principal;
-using System.Windows;
-using System.Windows.Automation;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Markup;
-using System.Windows.Media.Animation;
-using System.Windows.Media.Effects;
-using System.Windows.Threading;
-
 namespace IcePadSetup
 {
   // One setup step with its state and note.
