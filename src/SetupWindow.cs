@@ -303,13 +303,13 @@ namespace IcePadSetup
             return holder;
         }
 
-        private static void Drift(System.Windows.Media.Animation.Animatable target, System.Windows.DependencyProperty prop,
-            double from, double to, System.Windows.Media.Animation.IEasingFunction ease)
+        private static void Drift(Animatable target, DependencyProperty prop,
+            double from, double to, IEasingFunction ease)
         {
             // Each way takes 24 s; AutoReverse with Forever gives a 48 s back-and-forth cycle.
-            System.Windows.Media.Animation.DoubleAnimation a = new System.Windows.Media.Animation.DoubleAnimation(from, to, TimeSpan.FromSeconds(24));
+            DoubleAnimation a = new DoubleAnimation(from, to, TimeSpan.FromSeconds(24));
             a.AutoReverse = true;
-            a.RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever;
+            a.RepeatBehavior = RepeatBehavior.Forever;
             a.EasingFunction = ease;
             target.BeginAnimation(prop, a);
         }
@@ -426,12 +426,12 @@ namespace IcePadSetup
             Place(art, W - 226, 136);
         }
 
-        private static void Breathe(System.Windows.Media.Animation.IAnimatable target, System.Windows.DependencyProperty prop,
-            double from, double to, System.Windows.Media.Animation.IEasingFunction ease)
+        private static void Breathe(IAnimatable target, DependencyProperty prop,
+            double from, double to, IEasingFunction ease)
         {
-            System.Windows.Media.Animation.DoubleAnimation a = new System.Windows.Media.Animation.DoubleAnimation(from, to, TimeSpan.FromSeconds(2.4));
+            DoubleAnimation a = new DoubleAnimation(from, to, TimeSpan.FromSeconds(2.4));
             a.AutoReverse = true;
-            a.RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever;
+            a.RepeatBehavior = RepeatBehavior.Forever;
             a.EasingFunction = ease;
             target.BeginAnimation(prop, a);
         }
@@ -833,8 +833,8 @@ namespace IcePadSetup
             canvas.RenderTransform = spin;
             if (!Theme.Still)
             {
-                System.Windows.Media.Animation.DoubleAnimation s = new System.Windows.Media.Animation.DoubleAnimation(0, 360, TimeSpan.FromSeconds(1));
-                s.RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever;
+                DoubleAnimation s = new DoubleAnimation(0, 360, TimeSpan.FromSeconds(1));
+                s.RepeatBehavior = RepeatBehavior.Forever;
                 spin.BeginAnimation(RotateTransform.AngleProperty, s);
             }
             return canvas;
@@ -877,10 +877,10 @@ namespace IcePadSetup
             {
                 // The animation holds its end value, so the next change starts
                 // from the width currently shown.
-                System.Windows.Media.Animation.DoubleAnimation a = new System.Windows.Media.Animation.DoubleAnimation(
+                DoubleAnimation a = new DoubleAnimation(
                     from, target, TimeSpan.FromMilliseconds(400));
                 a.EasingFunction = Theme.Out();
-                a.FillBehavior = System.Windows.Media.Animation.FillBehavior.HoldEnd;
+                a.FillBehavior = FillBehavior.HoldEnd;
                 barFill.BeginAnimation(FrameworkElement.WidthProperty, a);
             }
             int current = CurrentStep();
@@ -907,14 +907,14 @@ namespace IcePadSetup
             }
             else
             {
-                System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames loop = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames();
+                DoubleAnimationUsingKeyFrames loop = new DoubleAnimationUsingKeyFrames();
                 loop.Duration = TimeSpan.FromSeconds(1.6);
-                loop.RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever;
+                loop.RepeatBehavior = RepeatBehavior.Forever;
                 // Each 1.6 s pass starts at -230.4, out of sight on the left, and eases to 652.8,
                 // past the 640 right end. The runner therefore enters and leaves fully hidden.
-                loop.KeyFrames.Add(new System.Windows.Media.Animation.DiscreteDoubleKeyFrame(-230.4, System.Windows.Media.Animation.KeyTime.FromPercent(0)));
-                loop.KeyFrames.Add(new System.Windows.Media.Animation.SplineDoubleKeyFrame(
-                    652.8, System.Windows.Media.Animation.KeyTime.FromPercent(1), new System.Windows.Media.Animation.KeySpline(0.65, 0, 0.35, 1)));
+                loop.KeyFrames.Add(new DiscreteDoubleKeyFrame(-230.4, KeyTime.FromPercent(0)));
+                loop.KeyFrames.Add(new SplineDoubleKeyFrame(
+                    652.8, KeyTime.FromPercent(1), new KeySpline(0.65, 0, 0.35, 1)));
                 slide.BeginAnimation(TranslateTransform.XProperty, loop);
             }
             int current = CurrentStep();
