@@ -40,13 +40,12 @@ namespace IcePadSetup
 
 				// Last resort only. Keeping the page up is better than throwing the user
 				// back to the classic wizard for a binding that failed in one place.
-				SetupWindow shown = win;
 				// Covers only exceptions on the dispatcher thread. Once marked handled, they never
 				// reach the catch below.
 				app.DispatcherUnhandledException += delegate(object s, DispatcherUnhandledExceptionEventArgs e)
 				{
 					e.Handled = true;
-					shown.Crashed(e.Exception);
+					win.Crashed(e.Exception);
 				};
 
 				app.Run(win);
